@@ -14,6 +14,8 @@ namespace AcRemoveApplicationsAEC.Tests {
     public class LicenseServer : IDisposable {
         private readonly ServiceHost host;
         public LicenseServer() {
+            // under Mono, a WCF call made on a thread with the WinForms context waits for that thread
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
