@@ -57,6 +57,7 @@ namespace AcRemoveApplicationsAEC.Tests {
         [Fact]
         public void FindsLiveReferencesOfBlock() {
             Assert.Equal(new[] { door.ObjectId }, bt.dtGetBlockReferenzen(tr, "Tuer"));
+            Assert.Null(bt.dtGetBlockReferenzen(tr, "Fenster"));
         }
 
         [Fact]

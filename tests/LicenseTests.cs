@@ -58,17 +58,20 @@ namespace AcRemoveApplicationsAEC.Tests {
             Assert.NotEqual(id, License.getToolId("Werkzeug", "2021"));
         }
 
-        [Fact]
-        public void RefusedSerialNumberEndsInLicenseError() {
+        [Theory]
+        [InlineData("4711", false, "4711")]
+        [InlineData("", true, "0")]
+        public void RefusedLicenseEndsInLicenseError(string _serialNumber, bool _testLicense, string _keySerialNumber) {
             bool errorShown = false;
             answer(f => f is Register, r => {
                 answer(isMessageBox, box => { errorShown = true; box.Close(); });
-                r.Controls.OfType<TextBox>().Single().Text = "4711";
+                r.Controls.OfType<TextBox>().Single().Text = _serialNumber;
+                r.Controls.OfType<CheckBox>().Single().Checked = _testLicense;
                 click(r, "OK");
             });
             Assert.False(License.doLicenseProcess(tool, acad));
             Assert.True(errorShown);
-            Assert.Equal("4711", Helper.getSerialnumberKey(LicenseInfo.key));
+            Assert.Equal(_keySerialNumber, Helper.getSerialnumberKey(LicenseInfo.key));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace Autodesk.AutoCAD.ApplicationServices {
 }
 
 namespace Autodesk.AutoCAD.DatabaseServices {
-    public enum OpenMode { ForRead, ForWrite, ForNotify }
+    public enum OpenMode { ForRead, ForWrite }
 
     public struct ObjectId {
         internal readonly DBObject obj;
@@ -129,17 +129,13 @@ namespace Autodesk.AutoCAD.DatabaseServices {
 
     public abstract class SymbolTable : DBObject, IEnumerable {
         internal readonly List<SymbolTableRecord> records = new List<SymbolTableRecord>();
-        private SymbolTableRecord find(string _name) {
-            return records.FirstOrDefault(r => !r.IsErased && string.Equals(r.Name, _name, StringComparison.OrdinalIgnoreCase));
-        }
         public ObjectId this[string _name] {
             get {
-                SymbolTableRecord r = find(_name);
+                SymbolTableRecord r = records.FirstOrDefault(x => !x.IsErased && string.Equals(x.Name, _name, StringComparison.OrdinalIgnoreCase));
                 if (r == null) { throw new ArgumentException("eKeyNotFound"); }
                 return r.ObjectId;
             }
         }
-        public bool Has(string _name) { return find(_name) != null; }
         public ObjectId Add(SymbolTableRecord _record) { records.Add(_record); return _record.Attach(ObjectId); }
         public IEnumerator GetEnumerator() { return records.Select(r => r.ObjectId).GetEnumerator(); }
     }
