@@ -5,9 +5,7 @@ namespace AcObjectExtensions {
     public static class _AttributReference {
         public static DBText dtConvertToText(this AttributeReference _att) {
             DBText textAtt = new DBText();
-            object attr = _att;
-            object text = textAtt;
-            CopyObjectProperties(ref attr, ref text);
+            CopyObjectProperties(_att, textAtt);
 
             return textAtt;
         }
@@ -28,7 +26,7 @@ namespace AcObjectExtensions {
             }
             return textAtt;
         }
-        private static void CopyObjectProperties(ref object _entSource, ref object _entTarget) {
+        private static void CopyObjectProperties(object _entSource, object _entTarget) {
             System.Reflection.PropertyInfo[] piTarget = _entTarget.GetType().GetProperties();
             System.Reflection.PropertyInfo[] piSource = _entSource.GetType().GetProperties();
             foreach (System.Reflection.PropertyInfo ptarget in piTarget) {
