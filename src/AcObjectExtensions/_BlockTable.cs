@@ -15,13 +15,13 @@ namespace AcObjectExtensions {
             return btr;
         }
         public static ObjectId dtGetBlockTableRecordId(this BlockTable _bt, Transaction _tr, string _Name) {
-            ObjectId btr = ObjectId.Null;
+            ObjectId btrId = ObjectId.Null;
             try {
-                btr = _bt[_Name];
+                btrId = _bt[_Name];
             } catch {
                 AcMain.ErrorHandler.PrintError(new Exception("Block \"" + _Name + "\" wurde nicht gefunden!"));
             }
-            return btr;
+            return btrId;
         }
         public static ObjectIdCollection dtGetBlockReferenzen(this BlockTable _bt, Transaction _tr, string _Name) {
             ObjectIdCollection IdsReferenzen = null;
@@ -96,12 +96,12 @@ namespace AcObjectExtensions {
         public static ObjectId dtAddBlock(this Database _db, Transaction _tr, string _BlockName, List<Entity> _ToAddEntities, Point3d _BasePoint) {
 
             BlockTable bt = (BlockTable)_tr.GetObject(_db.BlockTableId, OpenMode.ForWrite);
-            ObjectId idBT = ObjectId.Null;
+            ObjectId btrId = ObjectId.Null;
             try {
-                idBT = bt[_BlockName];
+                btrId = bt[_BlockName];
             } catch { }
 
-            if (idBT == ObjectId.Null) {
+            if (btrId == ObjectId.Null) {
                 // Create block table record
                 BlockTableRecord btr = new BlockTableRecord();
                 btr.Name = _BlockName;
@@ -110,7 +110,7 @@ namespace AcObjectExtensions {
                 Matrix3d wcsToPlaneTransform = Matrix3d.WorldToPlane(plane);
 
                 // Add block table record to block table
-                idBT = bt.Add(btr);
+                btrId = bt.Add(btr);
                 // Add entities
                 foreach (Entity ent in _ToAddEntities) {
                     try {
@@ -123,7 +123,7 @@ namespace AcObjectExtensions {
                 btr.Close();
             }
             bt.Close();
-            return idBT;
+            return btrId;
         }
 
     }
